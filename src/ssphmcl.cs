@@ -128,6 +128,18 @@ namespace ssphmcl
         public virtual extern void Quit();
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(2)]
         public virtual extern void ShowWindow([In] int bShow);
+        public virtual extern event IHmiRTmEvents_OnUserCloseEventHandler OnUserClose;
+    }
+
+    [Guid("7B86B851-6C10-11D3-AD0B-0060087E1287"), CoClass(typeof(FwRTAutomationClass)), ComImport]
+    public interface FwRTAutomation : IHmiRTm, IHmiRTmEvents_Event
+    {
+    }
+
+    [ComEventInterface(typeof(IHmiRTmEvents), typeof(IHmiRTmEvents_EventProvider))]
+    public interface IHmiRTmEvents_Event
+    {
+        event IHmiRTmEvents_OnUserCloseEventHandler OnUserClose;
     }
 
     [Guid("05D06ADF-83FD-4D72-81D2-B22BDB53BCA0"), TypeLibType(TypeLibTypeFlags.FDispatchable), InterfaceType(ComInterfaceType.InterfaceIsIDispatch), ComImport]
