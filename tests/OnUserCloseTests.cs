@@ -5,8 +5,15 @@ namespace ssphmcl.Tests
 
     public class OnUserCloseTests
     {
+        private readonly HmiRuntime runtime = new HmiRuntime();
         private int first;
         private int second;
+
+        public OnUserCloseTests()
+        {
+            this.runtime.OnUserClose += this.First;
+            this.runtime.OnUserClose += this.Second;
+        }
 
         private void First()
         {
@@ -21,10 +28,7 @@ namespace ssphmcl.Tests
         [Fact]
         public void EachHandlerIsCalledOnceWhenTheUserCloses()
         {
-            HmiRuntime runtime = new HmiRuntime();
-            runtime.OnUserClose += this.First;
-            runtime.OnUserClose += this.Second;
-            runtime.CloseByUser();
+            this.runtime.CloseByUser();
             Assert.Equal(1, this.first);
             Assert.Equal(1, this.second);
         }
@@ -32,12 +36,9 @@ namespace ssphmcl.Tests
         [Fact]
         public void RemovingAHandlerUnadvisesOnlyIt()
         {
-            HmiRuntime runtime = new HmiRuntime();
-            runtime.OnUserClose += this.First;
-            runtime.OnUserClose += this.Second;
-            runtime.OnUserClose -= delegate { };
-            runtime.OnUserClose -= this.First;
-            runtime.CloseByUser();
+            this.runtime.OnUserClose -= delegate { };
+            this.runtime.OnUserClose -= this.First;
+            this.runtime.CloseByUser();
             Assert.Equal(0, this.first);
             Assert.Equal(1, this.second);
         }
@@ -45,11 +46,8 @@ namespace ssphmcl.Tests
         [Fact]
         public void DisposingTheRuntimeUnadvisesEverySink()
         {
-            HmiRuntime runtime = new HmiRuntime();
-            runtime.OnUserClose += this.First;
-            runtime.OnUserClose += this.Second;
-            runtime.Dispose();
-            runtime.CloseByUser();
+            this.runtime.Dispose();
+            this.runtime.CloseByUser();
             Assert.Equal(0, this.first + this.second);
         }
     }
