@@ -70,9 +70,7 @@ namespace ssphmcl
         private void Init()
         {
             IConnectionPoint ppCP = null;
-            Guid riid = new Guid(new byte[] { 
-                0xdf, 0x6a, 0xd0, 5, 0xfd, 0x83, 0x72, 0x4d, 0x81, 210, 0xb2, 0x2b, 0xdb, 0x53, 0xbc, 160
-             });
+            Guid riid = typeof(IHmiRTmEvents).GUID;
             this.m_ConnectionPointContainer.FindConnectionPoint(ref riid, out ppCP);
             this.m_ConnectionPoint = (IConnectionPoint) ppCP;
             this.m_aEventSinkHelpers = new ArrayList();
