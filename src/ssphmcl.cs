@@ -44,9 +44,7 @@ namespace ssphmcl
                     this.Init();
                 }
                 IHmiRTmEvents_SinkHelper helper = new IHmiRTmEvents_SinkHelper();
-                int pdwCookie = 0;
-                this.m_ConnectionPoint.Advise(helper, out pdwCookie);
-                helper.m_dwCookie = pdwCookie;
+                this.m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_OnUserCloseDelegate = value;
                 this.m_aEventSinkHelpers.Add(helper);
             }
@@ -69,10 +67,8 @@ namespace ssphmcl
 
         private void Init()
         {
-            IConnectionPoint ppCP = null;
             Guid riid = typeof(IHmiRTmEvents).GUID;
-            this.m_ConnectionPointContainer.FindConnectionPoint(ref riid, out ppCP);
-            this.m_ConnectionPoint = (IConnectionPoint) ppCP;
+            this.m_ConnectionPointContainer.FindConnectionPoint(ref riid, out this.m_ConnectionPoint);
             this.m_aEventSinkHelpers = new ArrayList();
         }
 
