@@ -25,9 +25,9 @@ namespace ssphmcl
             {
                 if (this.m_ConnectionPoint != null)
                 {
-                    int num = this.m_aEventSinkHelpers.Count;
+                    int count = this.m_aEventSinkHelpers.Count;
                     int index = 0;
-                    if (index < num)
+                    if (index < count)
                     {
                         do
                         {
@@ -35,7 +35,7 @@ namespace ssphmcl
                             this.m_ConnectionPoint.Unadvise(helper.m_dwCookie);
                             index++;
                         }
-                        while (index < num);
+                        while (index < count);
                     }
                     Marshal.ReleaseComObject(this.m_ConnectionPoint);
                 }

@@ -79,9 +79,9 @@ namespace ssphmcl
             {
                 if (this.m_aEventSinkHelpers != null)
                 {
-                    int num = this.m_aEventSinkHelpers.Count;
+                    int count = this.m_aEventSinkHelpers.Count;
                     int index = 0;
-                    if (index < num)
+                    if (index < count)
                     {
                         do
                         {
@@ -90,7 +90,7 @@ namespace ssphmcl
                             {
                                 this.m_aEventSinkHelpers.RemoveAt(index);
                                 this.m_ConnectionPoint.Unadvise(helper.m_dwCookie);
-                                if (num <= 1)
+                                if (count <= 1)
                                 {
                                     Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                     this.m_ConnectionPoint = null;
@@ -100,7 +100,7 @@ namespace ssphmcl
                             }
                             index++;
                         }
-                        while (index < num);
+                        while (index < count);
                     }
                 }
             }
